@@ -16,6 +16,34 @@ namespace PriraVik
         public string password { get; set; }
     }
 
+    public class PlaceOrderRequest
+    {
+        public string ProfileId { get; set; }
+        public string OrderStatus { get; set; }
+        public jsonExternalDataPO JsonExternalData { get; set; }
+        public List<requestOrderDetails> OrderDetails { get; set; }
+        public string EmailAddress { get; set; }
+        public string ShipToName { get; set; }
+        public string AddressLine1 { get; set; }
+        public string AddressLine2 { get; set; }
+        public string AddressLine3 { get; set; }
+        public string City { get; set; }
+        public string CountryCode { get; set; }
+        public string PostalCode { get; set; }
+        public string StateCode { get; set; }
+        public string PhoneNumber { get; set; }
+    }
+
+    public class requestOrderDetails
+    {
+        public int Quantity { get; set; }
+        public float PriceInPoints { get; set; }
+        public float TotalPointsPaid { get; set; }
+        public string RewardTitle { get; set; }
+        public string RewardCode { get; set; }
+        public string OrderDetailStatus { get; set; }
+    }
+
     #endregion
 
 
@@ -236,6 +264,20 @@ namespace PriraVik
         public string UpdateDate { get; set; }
     }
 
+    public class emails
+    {
+        public string EmailAddress { get; set; }
+    }
+
+    public class phones
+    {
+        public string PhoneNumber { get; set; }
+    }
+
+    public class postingKeys
+    {
+    }
+
     /// <summary>
     /// This is used only as the JsonExternalData shape of GetProfileByCardNumber.
     /// </summary>
@@ -273,6 +315,11 @@ namespace PriraVik
         /// because nothing here converts it.
         /// </summary>
         public string OrderStatusDate { get; set; }
+    }
+
+    public class PlaceOrderResponse
+    {
+        public string OrderId { get; set; }
     }
 
     public class UpdateOrderResponse
