@@ -1,0 +1,168 @@
+// Stand-in for the partner's loyalty web service, which can't be had here. It answers, over
+// HttpListener on this machine, the calls that PriraVikPointBankService makes, from the profiles
+// and credentials in loyalty-data.json, and keeps its state in memory while it runs.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace LoyaltyStandIn
+{
+    public class Credentials
+    {
+        public string TokenHeaderName { get; set; }
+        public string TokenHeaderValue { get; set; }
+        public string GrantType { get; set; }
+        public string ResponseType { get; set; }
+        public string Username { get; set; }
+        public string Password { get; set; }
+        public string MethodsHeaderName { get; set; }
+        public string MethodsHeaderValue { get; set; }
+    }
+
+    public class StoredProfile
+    {
+        /// <summary>The reply body of the profile call, in the GetProfileByCardNumber shape.</summary>
+        public JObject Profile { get; set; }
+        public decimal Points { get; set; }
+    }
+
+    public class LoyaltyData
+    {
+        public string Prefix { get; set; }
+        public Credentials Credentials { get; set; }
+        public List<StoredProfile> Profiles { get; set; }
+    }
+
+    public class LoyaltyService
+    {
+        private readonly HttpListener listener = new HttpListener();
+        private readonly HashSet<string> tokens = new HashSet<string>();
+        private readonly object sync = new object();
+
+        public LoyaltyService(string dataFile)
+        {
+            Data = JsonConvert.DeserializeObject<LoyaltyData>(File.ReadAllText(dataFile));
+            listener.Prefixes.Add(Data.Prefix);
+        }
+
+        public LoyaltyData Data { get; private set; }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Stop();
+        }
+
+        private void Serve()
+        {
+            while (true)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                using (HttpListenerResponse response = context.Response)
+                {
+                    int status = 200;
+                    object body;
+                    lock (sync)
+                    {
+                        body = Answer(context.Request, ref status);
+                    }
+                    byte[] bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(body));
+                    response.StatusCode = status;
+                    response.ContentType = "application/json";
+                    response.OutputStream.Write(bytes, 0, bytes.Length);
+                }
+            }
+        }
+
+        private static object Error(ref int status, int code, string errorCode, string message)
+        {
+            status = code;
+            return new { ErrorCode = errorCode, Message = message };
+        }
+
+        private object Answer(HttpListenerRequest request, ref int status)
+        {
+            string body;
+            using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                body = reader.ReadToEnd();
+            }
+            string[] path = request.Url.AbsolutePath.Trim('/').Split('/');
+            Credentials expected = Data.Credentials;
+
+            if (request.HttpMethod == "POST" && path.SequenceEqual(new[] { "api", "token" }))
+            {
+                Dictionary<string, string> form = body.Split('&').Select(pair => pair.Split(new[] { '=' }, 2))
+                    .ToDictionary(pair => pair[0], pair => pair.Length > 1 ? Uri.UnescapeDataString(pair[1]) : "");
+                string value;
+                if (request.Headers[expected.TokenHeaderName] != expected.TokenHeaderValue
+                    || !form.TryGetValue("grant_type", out value) || value != expected.GrantType
+                    || !form.TryGetValue("response_type", out value) || value != expected.ResponseType
+                    || !form.TryGetValue("username", out value) || value != expected.Username
+                    || !form.TryGetValue("password", out value) || value != expected.Password)
+                {
+                    return Error(ref status, 401, "INVALID_CLIENT", "The client credentials are not valid.");
+                }
+                string token = Guid.NewGuid().ToString("N");
+                tokens.Add(token);
+                return new { AccessToken = token, token_type = "bearer", expires_in = 3600 };
+            }
+
+            string authorization = request.Headers[expected.MethodsHeaderName] ?? "";
+            string prefix = expected.MethodsHeaderValue + " ";
+            if (!authorization.StartsWith(prefix) || !tokens.Contains(authorization.Substring(prefix.Length)))
+            {
+                return Error(ref status, 401, "UNAUTHORIZED", "The access token is missing or not valid.");
+            }
+
+            // GET api/profiles/cardnumber/{card}
+            if (request.HttpMethod == "GET" && path.Length == 4 && path[1] == "profiles" && path[2] == "cardnumber")
+            {
+                StoredProfile profile = Data.Profiles.FirstOrDefault(p => (string)p.Profile["CardNumber"] == path[3]);
+                if (profile == null)
+                {
+                    return Error(ref status, 404, "PROFILE_NOT_FOUND", "No profile has card number " + path[3] + ".");
+                }
+                return profile.Profile;
+            }
+
+            StoredProfile owner = path.Length >= 4 && path[1] == "profiles"
+                ? Data.Profiles.FirstOrDefault(p => (string)p.Profile["ProfileId"] == path[2]) : null;
+
+            // GET api/profiles/{id}/balances
+            if (request.HttpMethod == "GET" && path.Length == 4 && path[3] == "balances")
+            {
+                if (owner == null)
+                {
+                    return Error(ref status, 404, "PROFILE_NOT_FOUND", "No profile has id " + path[2] + ".");
+                }
+                return new
+                {
+                    ProfileId = path[2],
+                    PointsBalance = new[] { new { PointAmount = owner.Points, PointTypeShortDescription = "Points", PointTypeId = "1", PointTypeCode = "PTS" } }
+                };
+            }
+
+            return Error(ref status, 404, "NOT_FOUND", "No such call: " + request.HttpMethod + " " + request.Url.AbsolutePath);
+        }
+    }
+}
