@@ -2190,7 +2190,7 @@ namespace PriraVik
                 if (isValid)
                 {
                     //Transform MARS request into PriraVik cancel points search options
-                    TransformReturnRequestIntoCancelRequest(searchOptions);
+                    response2 = CancelPoints(TransformReturnRequestIntoCancelRequest(searchOptions), appData, iEvent);
 
                     //Transform Point Bank cancel response into Mars return response status
                     response = TransformCancelResponseIntoReturnResponse(response2);

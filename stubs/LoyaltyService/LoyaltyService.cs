@@ -32,11 +32,25 @@ namespace LoyaltyStandIn
         public decimal Points { get; set; }
     }
 
+    public class StoredOrder
+    {
+        public string ProfileId { get; set; }
+        public string OrderId { get; set; }
+        public string OrderStatus { get; set; }
+        public string OrderStatusDate { get; set; }
+        public decimal TotalPoints { get; set; }
+        /// <summary>The PlaceOrderRequest body as received; null for the orders of the data file.</summary>
+        public JObject Request { get; set; }
+    }
+
     public class LoyaltyData
     {
         public string Prefix { get; set; }
         public Credentials Credentials { get; set; }
+        /// <summary>The order status that cancels an order and gives its points back.</summary>
+        public string CancelStatus { get; set; }
         public List<StoredProfile> Profiles { get; set; }
+        public List<StoredOrder> Orders { get; set; }
     }
 
     public class LoyaltyService
@@ -160,6 +174,51 @@ namespace LoyaltyStandIn
                     ProfileId = path[2],
                     PointsBalance = new[] { new { PointAmount = owner.Points, PointTypeShortDescription = "Points", PointTypeId = "1", PointTypeCode = "PTS" } }
                 };
+            }
+
+            // POST api/profiles/{id}/orders
+            if (request.HttpMethod == "POST" && path.Length == 4 && path[3] == "orders")
+            {
+                if (owner == null)
+                {
+                    return Error(ref status, 404, "PROFILE_NOT_FOUND", "No profile has id " + path[2] + ".");
+                }
+                JObject order = JObject.Parse(body);
+                decimal total = order["OrderDetails"].Sum(detail => (decimal)detail["TotalPointsPaid"]);
+                if (total > owner.Points)
+                {
+                    return Error(ref status, 400, "INSUFFICIENT_POINTS", "The order needs " + total + " points and the balance is " + owner.Points + ".");
+                }
+                owner.Points -= total;
+                var stored = new StoredOrder
+                {
+                    ProfileId = path[2],
+                    OrderId = "ORD-" + (1001 + Data.Orders.Count),
+                    OrderStatus = (string)order["OrderStatus"],
+                    OrderStatusDate = DateTime.Now.ToString("s"),
+                    TotalPoints = total,
+                    Request = order
+                };
+                Data.Orders.Add(stored);
+                return new { stored.OrderId, stored.ProfileId, stored.OrderStatus };
+            }
+
+            // PUT api/profiles/{id}/orders
+            if (request.HttpMethod == "PUT" && path.Length == 4 && path[3] == "orders")
+            {
+                JObject update = JObject.Parse(body);
+                StoredOrder order = Data.Orders.FirstOrDefault(o => o.ProfileId == path[2] && o.OrderId == (string)update["OrderId"]);
+                if (order == null)
+                {
+                    return Error(ref status, 404, "ORDER_NOT_FOUND", "Profile " + path[2] + " has no order " + update["OrderId"] + ".");
+                }
+                if ((string)update["OrderStatus"] == Data.CancelStatus && order.OrderStatus != Data.CancelStatus)
+                {
+                    owner.Points += order.TotalPoints;
+                }
+                order.OrderStatus = (string)update["OrderStatus"];
+                order.OrderStatusDate = (string)update["OrderStatusDate"];
+                return new { order.ProfileId, order.OrderId, order.OrderStatus, order.OrderStatusDate };
             }
 
             return Error(ref status, 404, "NOT_FOUND", "No such call: " + request.HttpMethod + " " + request.Url.AbsolutePath);
