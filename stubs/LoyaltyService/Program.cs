@@ -7,10 +7,9 @@ namespace LoyaltyStandIn
 {
     public static class Program
     {
-        public static void Main(string[] args)
+        public static void Main()
         {
-            string dataFile = args.Length > 0 ? args[0] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "loyalty-data.json");
-            var service = new LoyaltyService(dataFile);
+            var service = new LoyaltyService(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "loyalty-data.json"));
             service.Start();
             Console.WriteLine("Loyalty web service stand-in listening on " + service.Data.Prefix);
             Thread.Sleep(Timeout.Infinite);
