@@ -542,7 +542,9 @@ namespace PriraVik
                 else
                 {
                     // For HTTP error replies, the error body is read from ex.Response so that the
-                    // partner's own error code and message reach the status.
+                    // partner's own error code and message reach the status. A failure with no
+                    // reply, such as a refused connection, has no body, and its message is used.
+                    if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
@@ -637,10 +639,10 @@ namespace PriraVik
 
                             // Only the first email, address and phone from each list are carried
                             // over. Any further entries are dropped.
+                            result.participant.contactInformation = new IndividualInformation();
+                            result.participant.contactInformation.contactInformation = new Maritz.MMS.Entities.Participant.ParticipantDemographics();
                             if (profileResponse.Emails != null)
                             {
-                                result.participant.contactInformation = new IndividualInformation();
-                                result.participant.contactInformation.contactInformation = new Maritz.MMS.Entities.Participant.ParticipantDemographics();
                                 result.participant.contactInformation.contactInformation.emailAddress = profileResponse.Emails[0].EmailAddress;
                             }
                             result.participant.contactInformation.contactInformation.contactName = new ContactName();
@@ -740,10 +742,10 @@ namespace PriraVik
                                         break;
                                 }
                             }
-                            // The account parameters are created only when a segment was found.
-                            // ProductSubSegment carries the tier name and ProductSegment carries
-                            // the derived code. The PASSTHROUGH parameters below are appended to
-                            // this same collection.
+                            // The segment parameters are added only when a segment was found;
+                            // otherwise the collection starts empty. ProductSubSegment carries
+                            // the tier name and ProductSegment carries the derived code. The
+                            // PASSTHROUGH parameters below are appended to this same collection.
                             if (!string.IsNullOrEmpty(productSegment))
                             {
                                 result.participant.participantIdentity.accountParms = new System.Collections.ObjectModel.Collection<Maritz.MMS.Entities.PointsBank.AccountParm>()
@@ -761,6 +763,10 @@ namespace PriraVik
                                         parmValue = productSegment
                                     }
                                 };
+                            }
+                            else
+                            {
+                                result.participant.participantIdentity.accountParms = new System.Collections.ObjectModel.Collection<Maritz.MMS.Entities.PointsBank.AccountParm>();
                             }
 
 
@@ -973,6 +979,7 @@ namespace PriraVik
                 }
                 else
                 {
+                    if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
@@ -1238,6 +1245,7 @@ namespace PriraVik
                 }
                 else
                 {
+                    if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
@@ -1316,10 +1324,10 @@ namespace PriraVik
                             result.participant.participantIdentity = new Maritz.MMS.Entities.PointsBank.ParticipantIdentity();
                             result.participant.pointBalance = new Maritz.MMS.Entities.PointsBank.ParticipantPointBalance();
                             result.participant.participantConfigurations = new Maritz.MMS.Entities.PointsBank.ParticipantConfigurations();
+                            result.participant.contactInformation = new IndividualInformation();
+                            result.participant.contactInformation.contactInformation = new Maritz.MMS.Entities.Participant.ParticipantDemographics();
                             if (profileResponse.Emails != null)
                             {
-                                result.participant.contactInformation = new IndividualInformation();
-                                result.participant.contactInformation.contactInformation = new Maritz.MMS.Entities.Participant.ParticipantDemographics();
                                 result.participant.contactInformation.contactInformation.emailAddress = profileResponse.Emails[0].EmailAddress;
                             }
                             result.participant.contactInformation.contactInformation.contactName = new ContactName();
@@ -1788,6 +1796,7 @@ namespace PriraVik
                 }
                 else
                 {
+                    if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
@@ -1796,10 +1805,10 @@ namespace PriraVik
                         {
                             priravikResponse = reader.ReadToEnd();
                         }
-                        if (string.IsNullOrEmpty(priravikResponse))
-                        {
-                            priravikResponse = ex.Message;
-                        }
+                    }
+                    if (string.IsNullOrEmpty(priravikResponse))
+                    {
+                        priravikResponse = ex.Message;
                     }
                     //Error response from service call
                     serviceCallStatus = GetMarsStatusFromPriravikResponse(priravikResponse);
@@ -2055,6 +2064,7 @@ namespace PriraVik
                 }
                 else
                 {
+                    if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
                         HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
@@ -2063,10 +2073,10 @@ namespace PriraVik
                         {
                             priravikResponse = reader.ReadToEnd();
                         }
-                        if (string.IsNullOrEmpty(priravikResponse))
-                        {
-                            priravikResponse = ex.Message;
-                        }
+                    }
+                    if (string.IsNullOrEmpty(priravikResponse))
+                    {
+                        priravikResponse = ex.Message;
                     }
                     //Error response from service call
                     serviceCallStatus = GetMarsStatusFromPriravikResponse(priravikResponse);

@@ -84,6 +84,23 @@ namespace PriraVik.Tests
         }
 
         [Fact]
+        public void AProfileWithoutEmailsOrSegmentKeepsItsNameAndPassthroughs()
+        {
+            AccountInfoSearchResult account = bank.AccountInfo(Call(Account("6001000044440000")));
+            DemographicsSearchResult demographics = bank.Demographics(Call(Account("6001000044440000")));
+
+            Assert.Equal(100, account.status.StatusCode);
+            Assert.Equal(new[] { "SecondaryContactEmail=max.egan@example.com", "TIER=BRONZE" },
+                account.participant.participantIdentity.accountParms.Select(p => p.parmName + "=" + p.parmValue));
+            Assert.Equal(100, demographics.status.StatusCode);
+            foreach (Participant participant in new[] { account.participant, demographics.participant })
+            {
+                Assert.Equal("Egan", participant.contactInformation.contactInformation.contactName.lastName);
+                Assert.Null(participant.contactInformation.contactInformation.emailAddress);
+            }
+        }
+
+        [Fact]
         public void AnErrorBodyBecomesTheDisplayMessageOfAFailure()
         {
             AccountInfoSearchResult result = bank.AccountInfo(Call(Account("404")));
@@ -95,15 +112,15 @@ namespace PriraVik.Tests
         }
 
         [Fact]
-        public void AnUnreachableServiceIsAProcessFailure()
+        public void AnUnreachableServiceIsAFailureWithTheErrorMessage()
         {
             fixture.Service.Stop();
             try
             {
                 PointBalanceSearchResult result = bank.PointBalance(Call(Account("P1001")));
 
-                Assert.Equal(500, result.status.StatusCode);
-                Assert.Equal("PriraVik failed with 500: ProcessingError", result.status.DetailedMessage.Single());
+                Assert.Equal(200, result.status.StatusCode);
+                Assert.False(string.IsNullOrEmpty(result.status.DisplayMessage));
             }
             finally
             {
