@@ -167,7 +167,6 @@ namespace PriraVik
                     if (action == "PlaceOrder" || action == "UpdateOrder")
                     {
 
-                        UTF8Encoding encoding = new UTF8Encoding();
                         // UTF-8 is used for order bodies so that names and addresses outside ASCII
                         // survive. ContentLength is set from the byte count, not from json.Length.
                         var bytes = Encoding.UTF8.GetBytes(json);
@@ -262,7 +261,6 @@ namespace PriraVik
             }
             catch (Exception ex)
             {
-                ex.GetType().ToString();
 
                 throw;
 
@@ -547,7 +545,6 @@ namespace PriraVik
                     if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
                         using (Stream data = webresponse.GetResponseStream())
                         using (var reader = new StreamReader(data))
                         {
@@ -870,7 +867,6 @@ namespace PriraVik
 
             // Initialize the return result object
             Maritz.MMS.Entities.PointsBank.PointBalanceSearchResult response = null;
-            string returnErrorMessage = string.Empty;
 
             try
             {
@@ -982,7 +978,6 @@ namespace PriraVik
                     if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
                         using (Stream data = webresponse.GetResponseStream())
                         using (var reader = new StreamReader(data))
                         {
@@ -1137,7 +1132,6 @@ namespace PriraVik
 
             // Initialize the return result object
             Maritz.MMS.Entities.PointsBank.DemographicsSearchResult response = null;
-            string returnErrorMessage = string.Empty;
 
             try
             {
@@ -1248,7 +1242,6 @@ namespace PriraVik
                     if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
                         using (Stream data = webresponse.GetResponseStream())
                         using (var reader = new StreamReader(data))
                         {
@@ -1799,7 +1792,6 @@ namespace PriraVik
                     if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
                         using (Stream data = webresponse.GetResponseStream())
                         using (var reader = new StreamReader(data))
                         {
@@ -2067,7 +2059,6 @@ namespace PriraVik
                     if (ex.Response != null)
                     using (WebResponse webresponse = ex.Response)
                     {
-                        HttpWebResponse httpResponse = (HttpWebResponse)webresponse;
                         using (Stream data = webresponse.GetResponseStream())
                         using (var reader = new StreamReader(data))
                         {
@@ -2390,7 +2381,7 @@ namespace PriraVik
                         {
                             foreach (KeyValuePair<string, string> parameter in parameters)
                             {
-                                detailedMessage = detailedMessage.Replace(string.Format("{0}", parameter.Key), parameter.Value);
+                                detailedMessage = detailedMessage.Replace(parameter.Key, parameter.Value);
                                 detailedMessage = detailedMessage.Replace("{", "");
                                 detailedMessage = detailedMessage.Replace("}", "");
                             }
