@@ -2178,7 +2178,7 @@ namespace PriraVik
 
             // Initialize the return result object
             Maritz.MMS.Entities.PointsBank.ReturnPointsSearchResult response = null;
-            Maritz.MMS.Entities.PointsBank.CancelPointsSearchResult response2 = null;
+            Maritz.MMS.Entities.PointsBank.CancelPointsSearchResult cancelResponse = null;
 
             try
             {
@@ -2191,10 +2191,10 @@ namespace PriraVik
                 if (isValid)
                 {
                     //Transform MARS request into PriraVik cancel points search options
-                    response2 = CancelPoints(TransformReturnRequestIntoCancelRequest(searchOptions), appData, iEvent);
+                    cancelResponse = CancelPoints(TransformReturnRequestIntoCancelRequest(searchOptions), appData, iEvent);
 
                     //Transform Point Bank cancel response into Mars return response status
-                    response = TransformCancelResponseIntoReturnResponse(response2);
+                    response = TransformCancelResponseIntoReturnResponse(cancelResponse);
 
                 }
                 else
